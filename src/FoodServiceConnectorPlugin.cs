@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
+using LormeDor.Front.Plugins.FoodServiceConnector.DTOs;
 using LormeDor.Front.Plugins.FoodServiceConnector.Server;
 using Resto.Front.Api;
 using Resto.Front.Api.Attributes;
@@ -17,6 +18,10 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector
         private static readonly CompositeDisposable Subscriptions = new CompositeDisposable();
         public static readonly bool ActivePaymentType =
             PluginContext.Operations.TryGetPaymentTypeById(Properties.Settings.Default.PaymentTypeId) != null;
+        /// <summary>
+        /// Обновления статусов доставок из СДС, которые CashTimer повторяет, пока заказ не закрыт
+        /// </summary>
+        public static readonly OrderCache<CachItem> OrderCache = new OrderCache<CachItem>("orderCache.json");
 
         public FoodServiceConnectorPlugin()
         {

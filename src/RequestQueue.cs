@@ -88,7 +88,8 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector
         {
             try
             {
-                var res = await RestApiClient.PostRequest(requestModel.RequestUri, requestModel.RequestBody);
+                var res = await RestApiClient.PostRequest(requestModel.RequestUri, requestModel.RequestBody,
+                    $"{nameof(TrySendRequest)}");
                 // A null response counts as failure and puts the request back in the queue.
                 return res != null ? true : false;
             }

@@ -12,17 +12,17 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector
         /// <summary>
         /// Таймер периодически отправляет состояние активных заказов на сервер
         /// </summary>
-        private static Timer _timerForSendActiveDeliveries;
+        private static System.Threading.Timer _timerForSendActiveDeliveries;
 
         /// <summary>
         /// Таймер периодически проверяет надо ли обновить какой-то из заказов
         /// </summary>
-        private static Timer _timerForUpdateDeliveries;
+        private static System.Threading.Timer _timerForUpdateDeliveries;
 
         /// <summary>
         /// Таймер периодически отправляет информацию об плагине
         /// </summary>
-        private static Timer _timerForUpdatePluginInformation;
+        private static System.Threading.Timer _timerForUpdatePluginInformation;
 
         /// <summary>
         /// Таймаут для отправления состояна активных заказов
@@ -51,13 +51,13 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector
             {
                 // The first send of active deliveries starts after a one-minute delay, then
                 // repeats every TimeoutForSendingActiveDeliveries seconds.
-                _timerForSendActiveDeliveries = new Timer(RequestConstructorHelper.GetActiveDeliveries, null,
+                _timerForSendActiveDeliveries = new System.Threading.Timer(RequestConstructorHelper.GetActiveDeliveries, null,
                     TimeSpan.FromMinutes(1), _timeoutForSendingActiveDeliveries);
                 // Update polling and plugin information start immediately. A callback can overlap
                 // with its own previous run when an await takes longer than the period.
-                _timerForUpdateDeliveries = new Timer(RequestConstructorHelper.GetDeliveriesForUpdate, null,
+                _timerForUpdateDeliveries = new System.Threading.Timer(RequestConstructorHelper.GetDeliveriesForUpdate, null,
                     TimeSpan.FromMinutes(0), _timeoutForUpdateDeliveries);
-                _timerForUpdatePluginInformation = new Timer(RequestConstructorHelper.SendPluginInformation, null,
+                _timerForUpdatePluginInformation = new System.Threading.Timer(RequestConstructorHelper.SendPluginInformation, null,
                     TimeSpan.FromMinutes(0), _timeoutForUpdatePluginInformation);
             }
             catch (Exception e)

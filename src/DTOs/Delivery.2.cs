@@ -8,7 +8,7 @@ using System.Linq;
 
 namespace LormeDor.Front.Plugins.FoodServiceConnector.DTOs
 {
-    public class DeliveriesResponse
+    public class DeliveriesResponse : IRequest
     {
         [JsonProperty("deliveries")]
         public List<DeliveryDto> Deliveries { get; set; }

@@ -72,5 +72,53 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector.Properties {
                 this["PaymentTypeId"] = value;
             }
         }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://localhost/")]
+        public string RestApiUrl {
+            get {
+                return ((string)(this["RestApiUrl"]));
+            }
+            set {
+                this["RestApiUrl"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("30")]
+        public int HttpClientRequestTimeout {
+            get {
+                return ((int)(this["HttpClientRequestTimeout"]));
+            }
+            set {
+                this["HttpClientRequestTimeout"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("60")]
+        public int TimeoutForSendingActiveDeliveries {
+            get {
+                return ((int)(this["TimeoutForSendingActiveDeliveries"]));
+            }
+            set {
+                this["TimeoutForSendingActiveDeliveries"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("10")]
+        public int TimeoutForUpdateDeliveries {
+            get {
+                return ((int)(this["TimeoutForUpdateDeliveries"]));
+            }
+            set {
+                this["TimeoutForUpdateDeliveries"] = value;
+            }
+        }
     }
 }

@@ -1,8 +1,10 @@
 using AustinHarris.JsonRpc;
 using LormeDor.Front.Plugins.FoodServiceConnector.RPCMethods;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using Resto.Front.Api;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Text;
 using System.Threading;
@@ -56,6 +58,10 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector.Server
         public object sendedRequest { get; set; }
 
         private bool _changeConnectStatus = false;
+        /// <summary>
+        /// Requests waiting for their reply, by request id.
+        /// </summary>
+        private readonly ConcurrentDictionary<string, TaskCompletionSource<JToken>> _replies = new ConcurrentDictionary<string, TaskCompletionSource<JToken>>();
         public WebSocketClient()
         {            
             // The key is appended as a query parameter of the connection URL.
@@ -175,6 +181,15 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector.Server
                 else
                 {
                     PluginContext.Log.Info("\n ************************************** \n FoodService=>IIKO : \n ************************************** \n " + e.Data + "\n ************************************** \n ");
+                    // A reply completes the request that carries its id.
+                    var reply = JObject.Parse(e.Data);
+                    if (_replies.TryRemove((string)reply["id"] ?? "", out var callback))
+                    {
+                        if (reply["error"] != null)
+                            callback.TrySetException(new Exception(reply["error"].ToString()));
+                        else
+                            callback.TrySetResult(reply["result"]);
+                    }
                 }                
             }
             catch (Exception ex)
@@ -184,6 +199,45 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector.Server
 
         }
        
+        /// <summary>
+        /// Sends a JSON-RPC request and returns its id, or Guid.Empty when it was not sent. Params
+        /// given as a string are sent as the JSON they hold; log says whether it is written to the log.
+        /// </summary>
+        public Guid Send(string method, object rpcParams, bool log, TaskCompletionSource<JToken> reply = null)
+        {
+            var id = Guid.NewGuid();
+            var request = JsonConvert.SerializeObject(new JsonNotification { Method = method, Params = rpcParams is string json ? new JRaw(json) : rpcParams, Id = id.ToString() });
+            try
+            {
+                if (_ws.ReadyState == WebSocketState.Open)
+                {
+                    if (reply != null)
+                        _replies[id.ToString()] = reply;
+                    if (log)
+                        PluginContext.Log.Info($"Request to FoodService: {request}");
+                    _ws.Send(request);
+                    return id;
+                }
+            }
+            catch (Exception ex)
+            {
+                _replies.TryRemove(id.ToString(), out _);
+                PluginContext.Log.Error($"Couldn't send {method}: {ex.Message}");
+            }
+            return Guid.Empty;
+        }
+
+        /// <summary>
+        /// Sends a JSON-RPC request and completes with the result of its reply.
+        /// </summary>
+        public async Task<V> SendAndGetCallbackDataAsync<T, V>(string method, T rpcParams, bool log)
+        {
+            var reply = new TaskCompletionSource<JToken>(TaskCreationOptions.RunContinuationsAsynchronously);
+            if (Send(method, rpcParams, log, reply).Equals(Guid.Empty))
+                throw new InvalidOperationException($"{method} was not sent");
+            return (await reply.Task).ToObject<V>();
+        }
+
         /// <summary>
         /// Sends with no socket-state check; a send failure only has its message logged.
         /// </summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Reflection;
 using System.Threading.Tasks;
-using Get.Component.WebSocketComponent;
 using Newtonsoft.Json;
 using LormeDor.Front.Plugins.FoodServiceConnector.Properties;
 using LormeDor.Front.Plugins.FoodServiceConnector.RPCMethods;

@@ -1,0 +1,9 @@
+namespace LormeDor.Front.Plugins.FoodServiceConnector.DTOs
+{
+    /// <summary>
+    /// Тело ответа от сервера
+    /// </summary>
+    public interface IResponse
+    {
+    }
+}
