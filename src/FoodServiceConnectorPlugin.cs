@@ -45,11 +45,26 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector
                 .Subscribe(SubHandler.CafeSessionOpening);
 
             var wsFsClient = new WebSocketFoodServiceClient();
+
+            // Таймеры отправки активных доставок, получения обновлений и информации о плагине
+            var timers = new Timers();
+            timers.ActivateTimers();
+
+            // Повтор закешированных обновлений статусов, кроме заказа, открытого на экране
+            var cashTimer = new CashTimer();
+            var onScreenChanged = PluginContext.Notifications.ScreenChanged
+                .Subscribe(cashTimer.OnScreenChanged);
+            var cashTimerThread = new System.Threading.Timer(state => cashTimer.ProcessAllOrders());
+            Timer.SetTimer(cashTimerThread);
+            Timer.StartTimer(0, Properties.Settings.Default.TimeWebSoketSecond * 1000);
             
             Subscriptions.Add(notificationDisposable);
             Subscriptions.Add(orderNotificationDisposable);
             Subscriptions.Add(onCafeSessionOpening);
             Subscriptions.Add(wsFsClient);
+            Subscriptions.Add(timers);
+            Subscriptions.Add(onScreenChanged);
+            Subscriptions.Add(cashTimerThread);
         }
 
         public void Dispose()

@@ -32,11 +32,28 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector
 
         internal static void HandlerDeliveryOrderUpdate(EntityChangedEventArgs<IDeliveryOrder> obj)
         {
+            try
+            {
+                RequestQueue.Add(new RequestModel("api/v1/create-or-update-delivery/",
+                    new DeliveriesResponse(new List<IDeliveryOrder> { obj.Entity })));
+            }
+            catch (Exception e)
+            {
+                PluginContext.Log.Error(e.Message ?? "", e);
+            }
         }
 
         public static void CafeSessionOpening(
             (IReceiptPrinter receiptPrinter, IViewManager viewManager) obj)
         {
+            try
+            {
+                RequestConstructorHelper.GetContragents();
+            }
+            catch (Exception e)
+            {
+                PluginContext.Log.Error(e.Message ?? "", e);
+            }
         }
 
         public void Dispose()

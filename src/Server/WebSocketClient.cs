@@ -58,6 +58,7 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector.Server
         public object sendedRequest { get; set; }
 
         private bool _changeConnectStatus = false;
+        private readonly Action<bool> _connectionChanged;
         /// <summary>
         /// Requests waiting for their reply, by request id.
         /// </summary>
@@ -68,6 +69,19 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector.Server
             _ws = new WebSocket(_url + "?key=" + _key);
             startWs();
             PluginContext.Log.Info("WebSocketClient instance constructed");
+        }
+
+        /// <summary>
+        /// Takes the connection settings and who is told of each connect and loss; startWs connects
+        /// once the caller holds the client.
+        /// </summary>
+        public WebSocketClient(string url, string key, TimeSpan checkConnectionTimeOut, Action<bool> connectionChanged)
+        {
+            _url = url;
+            _key = key;
+            _timerCallBackTimeOut = (int)checkConnectionTimeOut.TotalMilliseconds;
+            _connectionChanged = connectionChanged;
+            _ws = new WebSocket(_url + "?key=" + _key);
         }
 
         /// <summary>
@@ -127,6 +141,7 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector.Server
                 if(_ws.IsAlive)
                 {
                     PluginContext.Log.Info("Connection successed");
+                    SetConnected(true);
                 }
                 else
                 {
@@ -269,18 +284,18 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector.Server
                 }                
                 else
                 {
-                    // This branch only clears the flag, so the lost-connection message is written
-                    // only if the flag was set to true by other code.
+                    // The flag is set by a connect, so a loss is written and reported once.
                     if (_changeConnectStatus == true)
                     {                        
                         PluginContext.Log.Info("Connection to websocket  " + _url + "  lost =(");                        
                         PluginContext.Log.Info("Trying to connect...");                        
-                        _changeConnectStatus = false;
+                        SetConnected(false);
                     }
                     _ws.Connect();
                     if (_ws.IsAlive)
                     {
                         PluginContext.Log.Info("Connection restored!");
+                        SetConnected(true);
                         _checkConnection.Change(_timerCallBackTimeOut, _timerCallBackTimeOut);
                     }
                     else
@@ -307,9 +322,17 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector.Server
             
         }
 
+        private void SetConnected(bool isConnected)
+        {
+            IsConnected = isConnected;
+            _changeConnectStatus = isConnected;
+            _connectionChanged?.Invoke(isConnected);
+        }
+
         public void Dispose()
         {
-            
+            _checkConnection?.Dispose();
+            _ws?.Close();
         }
     }
 

@@ -16,7 +16,7 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector.Server
         private readonly string _key;
         private static WebSocketClient _ws;
         private readonly TimeSpan _checkConnectionTimeOut;
-        private static readonly NotificationCache<ValueTuple<string, string>> NotificationCache = new NotificationCache<ValueTuple<string, string>>($"{PluginContext.Integration.GetDataStorageDirectoryPath()}\\notificationCash.json");
+        private static readonly NotificationCache<ValueTuple<string, string>> NotificationCache = new NotificationCache<ValueTuple<string, string>>("notificationCash.json");
 
         private static readonly object[] Services =
         {
@@ -26,6 +26,15 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector.Server
 
         public static Dictionary<string, Guid?> ContragentIds = new Dictionary<string, Guid?>();
         
+        public WebSocketFoodServiceClient()
+        {
+            _url = Settings.Default.Url;
+            _key = Settings.Default.Key;
+            _checkConnectionTimeOut = TimeSpan.FromSeconds(Settings.Default.TimeWebSoketSecond);
+            _ws = new WebSocketClient(_url, _key, _checkConnectionTimeOut, ConnectionChanged);
+            _ws.startWs();
+        }
+
         public static WebSocketFoodServiceClient GetInstance()
         {
             return _instance ?? (_instance = new WebSocketFoodServiceClient());
@@ -62,6 +71,9 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector.Server
         {
             if (isConnected)
             {
+                SendTerminalGroupId();
+                SendPluginInformation();
+                GetContragentId();
                 ResendNotification();
             }
         }
