@@ -73,7 +73,7 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector.Server
             {
                 SendTerminalGroupId();
                 SendPluginInformation();
-                GetContragentId();
+                _ = GetContragentId();
                 ResendNotification();
             }
         }
