@@ -54,8 +54,8 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector
             var cashTimer = new CashTimer();
             var onScreenChanged = PluginContext.Notifications.ScreenChanged
                 .Subscribe(cashTimer.OnScreenChanged);
-            var cashTimerThread = new System.Threading.Timer(state => cashTimer.ProcessAllOrders());
-            Timer.SetTimer(cashTimerThread);
+            var processOrdersTimer = new System.Threading.Timer(state => cashTimer.ProcessAllOrders());
+            Timer.SetTimer(processOrdersTimer);
             Timer.StartTimer(0, Properties.Settings.Default.TimeWebSoketSecond * 1000);
             
             Subscriptions.Add(notificationDisposable);
@@ -64,7 +64,7 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector
             Subscriptions.Add(wsFsClient);
             Subscriptions.Add(timers);
             Subscriptions.Add(onScreenChanged);
-            Subscriptions.Add(cashTimerThread);
+            Subscriptions.Add(processOrdersTimer);
         }
 
         public void Dispose()
