@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using LormeDor.Front.Plugins.FoodServiceConnector;
 using LormeDor.Front.Plugins.FoodServiceConnector.DTOs;
 using Resto.Front.Api.Data.Brd;

@@ -1,4 +1,3 @@
-using System;
 using AustinHarris.JsonRpc;
 using LormeDor.Front.Plugins.FoodServiceConnector;
 using LormeDor.Front.Plugins.FoodServiceConnector.DTOs;
