@@ -120,5 +120,17 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector.Properties {
                 this["TimeoutForUpdateDeliveries"] = value;
             }
         }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("<PIN>")]
+        public string Pin {
+            get {
+                return ((string)(this["Pin"]));
+            }
+            set {
+                this["Pin"] = value;
+            }
+        }
     }
 }

@@ -18,7 +18,7 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector.RPCMethods
     public class DeliveryService : JsonRpcService, IDeliveryService
     {
         // Только одна учетная запись, а не массив, на первое время
-        private readonly ICredentials _credentials = PluginContext.Operations.AuthenticateByPin("<PIN>");
+        private readonly ICredentials _credentials = PluginContext.Operations.AuthenticateByPin(Settings.Default.Pin);
         [JsonRpcMethod("")]
         public void PrintOrder(Guid id, DTOs.EPrintType printType)
         {
