@@ -1,3 +1,4 @@
+using System;
 using AustinHarris.JsonRpc;
 using LormeDor.Front.Plugins.FoodServiceConnector;
 using LormeDor.Front.Plugins.FoodServiceConnector.DTOs;
@@ -18,6 +19,17 @@ namespace FoodServiceConnector.Tests
         private readonly InMemoryFront _front = TestFront.Load();
         private readonly DeliveryService _service = new DeliveryService();
 
+        /// <summary>
+        /// How many changes the front reports while the action runs.
+        /// </summary>
+        private int Changes(Action action)
+        {
+            var changes = 0;
+            using (_front.DeliveryOrderChanged.Subscribe(_ => changes++))
+                action();
+            return changes;
+        }
+
         [Fact]
         public void SentWithoutCourierIsAnRpcError()
         {
@@ -27,6 +39,43 @@ namespace FoodServiceConnector.Tests
 
             Assert.Equal(-27000, error.Code);
             Assert.Equal(DeliveryStatus.Unconfirmed, delivery.DeliveryStatus);
+        }
+
+        [Fact]
+        public void EmptyCourierKeepsTheCourierAndAnUnknownOneIsAnRpcError()
+        {
+            var delivery = _front.Delivery(3);
+            Assert.Equal("OK", _service.UpdateDeliveryStatus(delivery.Id, Guid.Empty, EDeliveryStatus.Ready));
+            Assert.Equal(DeliveryStatus.WaitingForSending, delivery.DeliveryStatus);
+
+            var other = _front.Delivery(2);
+            Assert.Throws<JsonRpcException>(() => _service.UpdateDeliveryStatus(other.Id, Guid.NewGuid(), EDeliveryStatus.Ready));
+            Assert.Equal(DeliveryStatus.Unconfirmed, other.DeliveryStatus);
+        }
+
+        [Fact]
+        public void SentPrintsTheUnfinishedItemsOnce()
+        {
+            var delivery = _front.Delivery(2);
+            delivery.Courier = _front.Users[0];
+            delivery.DeliveryStatus = DeliveryStatus.New;
+
+            // Confirm time, one print of both items, payment, preparation and sending.
+            Assert.Equal(5, Changes(() => _service.UpdateDeliveryStatus(delivery.Id, null, EDeliveryStatus.Sent)));
+            Assert.Equal(DeliveryStatus.Sent, delivery.DeliveryStatus);
+        }
+
+        [Fact]
+        public void SentAgainForADeliveryOnItsWayNeitherSendsNorPaysAgain()
+        {
+            var delivery = _front.Delivery(4);
+            _service.UpdateDeliveryStatus(delivery.Id, null, EDeliveryStatus.Sent);
+            // The last status is forgotten, as after a restart.
+            SubHandler.LastStatusDictionary.Remove(delivery.Id);
+
+            Assert.Equal(0, Changes(() => _service.UpdateDeliveryStatus(delivery.Id, null, EDeliveryStatus.Sent)));
+            Assert.Equal(DeliveryStatus.Sent, delivery.DeliveryStatus);
+            Assert.Single(delivery.Payments);
         }
 
         [Fact]

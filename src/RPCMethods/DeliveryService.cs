@@ -82,6 +82,7 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector.RPCMethods
                                 throw new JsonRpcException(-27000, "Unable to change delivery status.", null);
                             if (order.OrderType.OrderServiceType != OrderServiceTypes.OutTable)
                                 PluginContext.Operations.CancelBill(_credentials, order);
+                            order = PluginContext.Operations.GetDeliveryOrderById(id);
 
                             foreach (var i in order.Items.OfType<IOrderCookingItem>())
                             {
@@ -103,6 +104,7 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector.RPCMethods
                             {
                                 PluginContext.Operations.PrintOrderItems(_credentials, order,
                                      order.Items.OfType<IOrderCookingItem>().ToList());
+                                order = PluginContext.Operations.GetDeliveryOrderById(id);
 
                                 PluginContext.Operations.StartProductsCooking(_credentials, order,
                                     order.Items.OfType<IOrderCookingItem>().Where(i => i.Status == OrderItemStatus.PrintedNotCooking).ToList());
@@ -152,10 +154,9 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector.RPCMethods
                                     order = PluginContext.Operations.GetDeliveryOrderById(id);
                                     if (order.Status != OrderStatus.Bill)
                                     {
-                                        if (order.Items.OfType<IOrderCookingItem>().Any(i => i.Status != OrderItemStatus.CookingCompleted || i.Status != OrderItemStatus.Served))
+                                        if (order.Items.OfType<IOrderCookingItem>().Any(i => i.Status != OrderItemStatus.CookingCompleted && i.Status != OrderItemStatus.Served))
                                         {
-                                            foreach (var item in order.Items.OfType<IOrderCookingItem>().Where(i => i.Status < OrderItemStatus.CookingCompleted))
-                                                PluginContext.Operations.PrintOrderItems(_credentials, order, order.Items.OfType<IOrderCookingItem>().ToList());
+                                            PluginContext.Operations.PrintOrderItems(_credentials, order, order.Items.OfType<IOrderCookingItem>().Where(i => i.Status < OrderItemStatus.CookingCompleted).ToList());
                                         }
                                     }
                                     order = PluginContext.Operations.GetDeliveryOrderById(id);
@@ -166,8 +167,8 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector.RPCMethods
                                     throw new JsonRpcException(-27000, e.Message, "");
                                 }
 
-                                // Проводим оплату заказа в РК
-                                if (FoodServiceConnectorPlugin.ActivePaymentType)
+                                // Проводим оплату заказа в РК, если она ещё не проведена
+                                if (FoodServiceConnectorPlugin.ActivePaymentType && !order.Payments.Any(p => p.PaymentType.Id == Settings.Default.PaymentTypeId))
                                 {
                                     try
                                     {
@@ -208,7 +209,7 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector.RPCMethods
                                         PluginContext.Operations.PrepareDeliveryForSending(_credentials, order, false);
                                     
                                     order = PluginContext.Operations.GetDeliveryOrderById(id);
-                                    if (order.DeliveryStatus == DeliveryStatus.OnWay)
+                                    if (order.DeliveryStatus == DeliveryStatus.Waiting)
                                         PluginContext.Operations.SendDelivery(_credentials, order);
                                 }
                                 catch (Exception e)
@@ -216,8 +217,6 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector.RPCMethods
                                     PluginContext.Log.Error("Exception on prepare sending " + e.Message);
                                     throw new JsonRpcException(-27000, e.Message, "");
                                 }
-                                PluginContext.Operations.SendDelivery(_credentials, order);
-                                
                             }
                             break;
                         }
@@ -254,7 +253,7 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector.RPCMethods
 
         private void TryChangeDeliveryCourier(Guid deliveryId, Guid courierId, out IDeliveryOrder deliveryOrder)
         {
-            deliveryOrder = null;
+            deliveryOrder = PluginContext.Operations.GetDeliveryOrderById(deliveryId);
             try
             {
                 if (deliveryId.Equals(Guid.Empty))
@@ -266,10 +265,12 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector.RPCMethods
                 deliveryOrder = PluginContext.Operations.GetDeliveryOrderById(deliveryId);
                 IUser courier = PluginContext.Operations.GetUserById(courierId);
                 PluginContext.Operations.ChangeDeliveryCourier(false, deliveryOrder, courier, _credentials);
+                deliveryOrder = PluginContext.Operations.GetDeliveryOrderById(deliveryId);
             }
             catch (Exception e)
             {
                 PluginContext.Log.Error("Exception on courier change method: " + e.Message);
+                throw;
             }
         }
     }

@@ -47,6 +47,7 @@ namespace Resto.Front.Api.Data.Orders
         OrderStatus Status { get; }
         OrderType OrderType { get; }
         List<OrderItem> Items { get; }
+        List<PaymentItem> Payments { get; }
         decimal ResultSum { get; }
         decimal ProcessedPaymentsSum { get; }
     }
