@@ -128,10 +128,10 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector
                                 break;
                             }
                            
-                            // Only items whose status is CookingStarted are passed.
+                            // Only printed items that have not started cooking are passed.
                             PluginContext.Operations.StartProductsCooking(_credentials, deliveryOrder,
                                 deliveryOrder.Items.OfType<IOrderCookingItem>()
-                                    .Where(i => i.Status == OrderItemStatus.CookingStarted).ToList());
+                                    .Where(i => i.Status == OrderItemStatus.PrintedNotCooking).ToList());
                             break;
                        // Ready sets the confirm time for new orders, prints and serves dishes
                        // still unserved, then prepares the order for sending.
@@ -240,7 +240,9 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector
                                     PluginContext.Log.Error($"Got exception while trying printed order items", e);
                                 }
 
-                                if (FoodServiceConnectorPlugin.ActivePaymentType)
+                                // An order already holding a payment of this type, from an earlier
+                                // attempt, is not paid again.
+                                if (FoodServiceConnectorPlugin.ActivePaymentType && !deliveryOrder.Payments.Any(p => p.PaymentType.Id == Properties.Settings.Default.PaymentTypeId))
                                 {
                                     try
                                     {
@@ -352,7 +354,7 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector
                             try
                             {
                                 PluginContext.Operations.PrintOrderItems(_credentials, deliveryOrder,
-                                    deliveryOrder.Items.Cast<IOrderCookingItem>().ToList());
+                                    deliveryOrder.Items.OfType<IOrderCookingItem>().ToList());
                                 PluginContext.Log.Info($"Delivery order items was successfully printed");
                                 allDeliveryItemsPrinted = true;
                             }
@@ -388,13 +390,13 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector
             }
             catch (InvalidOperationException ex)
             {
-                // Only this specific message shows the cashier an error; other
-                // InvalidOperationExceptions are swallowed without logging.
+                // Only this specific message shows the cashier an error; every
+                // InvalidOperationException is logged.
                 if (ex.Message.ToLower().Contains("print items using printorderitems before printing delivery bill"))
                 {
                     PluginContext.Operations.AddErrorMessage($"Для заказа № {deliveryOrder.Number} не может быть распечатана накладная доставки, так как не для всех позиций в заказе отпечатан сервисный чек!", "FoodServiceConnector");
-                    PluginContext.Log.Error($"Got invalidOperationException in PrintOrder",ex);
                 }
+                PluginContext.Log.Error($"Got invalidOperationException in PrintOrder",ex);
             }
             catch (Exception e)
             {

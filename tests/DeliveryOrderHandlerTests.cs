@@ -69,6 +69,16 @@ namespace FoodServiceConnector.Tests
         }
 
         [Fact]
+        public void StartCookingStartsThePrintedItems()
+        {
+            var delivery = _front.Delivery(2);
+
+            Handle(delivery, EDeliveryStatus.StartCooking, printItems: true);
+
+            Assert.All(delivery.Items, i => Assert.Equal(OrderItemStatus.CookingStarted, i.Status));
+        }
+
+        [Fact]
         public void SentWithoutCourierShowsTheErrorAndSendsNothing()
         {
             var delivery = _front.Delivery(2);
@@ -107,6 +117,19 @@ namespace FoodServiceConnector.Tests
                 Assert.Empty(delivery.Payments);
                 Assert.True(TestFront.Seen(mark, 0, "[warning message]", "не удалось найти номер телефона"));
             }
+        }
+
+        [Fact]
+        public void SentAgainAfterAnEarlierAttemptPaidDoesNotPayTwice()
+        {
+            var delivery = _front.Delivery(4);
+            RequestConstructorHelper.ContragentIds = new Dictionary<string, Guid?> { ["9991234567"] = TestFront.ContragentId };
+            _front.AddPreliminaryPaymentItem(delivery.ResultSum, new CreditPaymentItemAdditionalData(), _front.PaymentTypes[0], delivery, null);
+
+            Handle(delivery, EDeliveryStatus.Sent);
+
+            Assert.Equal(DeliveryStatus.Sent, delivery.DeliveryStatus);
+            Assert.Single(delivery.Payments);
         }
     }
 }
