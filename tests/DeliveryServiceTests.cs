@@ -101,6 +101,17 @@ namespace FoodServiceConnector.Tests
         }
 
         [Fact]
+        public void FailedUpdateWithDeliveryIdIsAppliedWhenItComesAgain()
+        {
+            var delivery = _front.Delivery(3);
+
+            Assert.NotEqual("OK", WebSocketClient.deliveryMethods.UpdateDeliveryStatus(delivery.Id, Guid.NewGuid(), EDeliveryStatus.Ready));
+            Assert.Equal("OK", WebSocketClient.deliveryMethods.UpdateDeliveryStatus(delivery.Id, TestFront.CourierId, EDeliveryStatus.Ready));
+
+            Assert.Equal(TestFront.CourierId, delivery.Courier?.Id);
+        }
+
+        [Fact]
         public void UnpaidSentIsCachedAndShowsItsError()
         {
             var delivery = _front.Delivery(4);

@@ -89,7 +89,7 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector.RPCMethods
                         #endregion
                         #region cooking
                         case EDeliveryStatus.StartCooking:
-                            if (delivery.Items.OfType<IOrderCookingItem>().ToList()[0].Status != OrderItemStatus.Cooked)
+                            if (delivery.Items.OfType<IOrderCookingItem>().Any(i => i.Status != OrderItemStatus.Cooked))
                                 PluginContext.Operations.PrintOrderItems(credentials, delivery,
                                     delivery.Items.OfType<IOrderCookingItem>().ToList());
                             break;
@@ -144,7 +144,7 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector.RPCMethods
     
                                 if (delivery.DeliveryStatus < Resto.Front.Api.Data.Brd.DeliveryStatus.Waiting)
                                 {
-                                    if (delivery.Items.OfType<IOrderCookingItem>().ToList()[0].Status != OrderItemStatus.Cooked)
+                                    if (delivery.Items.OfType<IOrderCookingItem>().Any(i => i.Status != OrderItemStatus.Cooked))
                                         PluginContext.Operations.PrintOrderItems(credentials, delivery,
                                             delivery.Items.OfType<IOrderCookingItem>().ToList());
     
@@ -219,7 +219,7 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector.RPCMethods
                             if(delivery.ProcessedPaymentsSum == delivery.ResultSum){
                                 if (delivery.DeliveryStatus < Resto.Front.Api.Data.Brd.DeliveryStatus.Waiting)
                                 {
-                                    if (delivery.Items.OfType<IOrderCookingItem>().ToList()[0].Status != OrderItemStatus.Cooked)
+                                    if (delivery.Items.OfType<IOrderCookingItem>().Any(i => i.Status != OrderItemStatus.Cooked))
                                         PluginContext.Operations.PrintOrderItems(credentials, delivery,
                                             delivery.Items.OfType<IOrderCookingItem>().ToList());
 
@@ -306,7 +306,6 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector.RPCMethods
             }
             catch (Exception e)
             {
-                lastStatusDictionary[deliveryId] = deliveryStatus;
                 delivery = PluginContext.Operations.GetDeliveryOrderById(deliveryId);
                 if (courierId.HasValue)
                     cache.AddOrUpdate(
