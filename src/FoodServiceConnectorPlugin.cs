@@ -38,7 +38,7 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector
                 .Where(o => !(o.Entity is IDeliveryOrder))
                 .Where(o => o.Entity.Status == OrderStatus.Closed)
                 .Where(o =>!SubHandler.HandledOrders.Contains(o.Entity.Id))
-                .Where(o =>!o.Entity.OrderType.Id.Equals(Properties.Settings.Default.OrderTypeGuid))
+                .Where(o => o.Entity.OrderType?.Id != Properties.Settings.Default.OrderTypeGuid)
                 .Subscribe(SubHandler.HandlerOrderClosedState);
             
             var onCafeSessionOpening = PluginContext.Notifications.CafeSessionOpening

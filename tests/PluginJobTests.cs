@@ -67,16 +67,20 @@ namespace FoodServiceConnector.Tests
         public void ClosedOrderIsKeptWhileTheSocketIsDownAndSentWhenItConnects()
         {
             var order = _front.Orders.Single(o => o.Number == 1);
+            var untyped = _front.Orders.Single(o => o.Number == 7);
             var cacheFile = Path.Combine(TestFront.DataDirectory, "notificationCash.json");
             var mark = TestFront.Mark();
             TestFront.Platform.Stop();
             Assert.True(TestFront.Seen(mark, "ws closed"));
 
+            // An order without an order type is sent too, and the orders closed after it still are.
+            _front.CloseOrder(7);
             _front.CloseOrder(1);
             Assert.True(TestFront.Eventually(() => File.Exists(cacheFile) && File.ReadAllText(cacheFile).Contains(order.Id.ToString())));
             TestFront.Platform.Start();
 
             Assert.True(TestFront.Seen(mark, "ws <- ", "\"method\":\"CreateOrUpdateOrder\"", order.Id.ToString()));
+            Assert.True(TestFront.Seen(mark, "ws <- ", "\"method\":\"CreateOrUpdateOrder\"", untyped.Id.ToString()));
             Assert.True(TestFront.Eventually(() => !File.ReadAllText(cacheFile).Contains(order.Id.ToString())));
         }
 
