@@ -312,11 +312,12 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector.Server
             }
         }
         /// <summary>
-        /// Closes the shared socket and returns null so the caller can drop its reference; the
-        /// check timer keeps running.
+        /// Stops the check timer, closes the shared socket and returns null so the caller can drop
+        /// its reference.
         /// </summary>
         public WebSocketClient Disconnect()
         {
+            _checkConnection?.Dispose();
             _ws.Close();
             return null;
             
