@@ -84,7 +84,7 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector
             catch (Exception ex)
             {
                 if(ex is EntityAlreadyInUseException)
-                    PluginContext.Log.WarnFormat("Got Error in ScreenChanged Subscriber", ex);
+                    PluginContext.Log.WarnFormat("Got Error in ScreenChanged Subscriber {0}", ex);
                 else
                     PluginContext.Log.Error("Got Error in ScreenChanged Subscriber", ex);
             }

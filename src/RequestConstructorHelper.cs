@@ -27,8 +27,8 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector
             // Blocks the calling thread until the request completes; an error from the request
             // surfaces wrapped in an AggregateException, since nothing here catches it.
             var res = RestApiClient.GetRequest<Dictionary<string, Guid?>>("api/v1/get-contragents").Result;
-            // An empty result keeps the previously loaded ContragentIds instead of clearing it.
-            if (res.Any())
+            // An empty or missing result keeps the previously loaded ContragentIds instead of clearing it.
+            if (res != null && res.Any())
             {
                 ContragentIds = res;
                 PluginContext.Log.Info($"Contragents list successfully getting, count: {res.Count}!");
@@ -92,7 +92,7 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector
                 var deliveries = await RestApiClient.GetRequest<DeliveriesToUpdate>("api/v1/get-deliveries-info");
                 // A response with an empty list ends the call early; a null response or a null
                 // list falls through and is skipped by the check below.
-                if (deliveries != null && !deliveries.Deliveries.Any())
+                if (deliveries?.Deliveries != null && !deliveries.Deliveries.Any())
                     return;
                 if (deliveries is { Deliveries: not null })
                 {

@@ -112,6 +112,7 @@ namespace FoodServiceConnector.Tests
         {
             var loaded = new Dictionary<string, Guid?> { ["1"] = Guid.NewGuid() };
             RequestConstructorHelper.ContragentIds = loaded;
+            var mark = TestFront.Mark();
             TestFront.Platform.Stop();
             try
             {
@@ -123,6 +124,7 @@ namespace FoodServiceConnector.Tests
             }
 
             Assert.Same(loaded, RequestConstructorHelper.ContragentIds);
+            Assert.True(TestFront.Seen(mark, 0, "Contragents list is empty"));
         }
 
         [Fact]

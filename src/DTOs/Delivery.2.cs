@@ -158,7 +158,7 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector.DTOs
                     Name = deliveryOrder.Client?.Name
                 };
 
-                Client = new ClientData(deliveryOrder.Client);
+                Client = deliveryOrder.Client != null ? new ClientData(deliveryOrder.Client) : null;
 
             }
             catch (Exception e)
