@@ -44,7 +44,7 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector.RPCMethods
                     }
                     return;
                 }
-                PluginContext.Log.Error("Order for printing items not found!");
+                throw new JsonRpcException(-27000, "Order for printing items not found!", "");
             }
             catch (Exception e)
             {
