@@ -42,4 +42,10 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector.DTOs
         [JsonProperty(PropertyName = "clients")]
         public List<Client> Clients { get; set; }
     }
+
+    public class GetClientResponseDTO
+    {
+        [JsonProperty("clients")]
+        public List<Client> Clients { get; set; }
+    }
 }

@@ -16,4 +16,13 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector.DTOs
         [JsonProperty(PropertyName = "shiftIsOpen")]
         public bool ShiftIsOpen { get; set; }
     }
+
+    public class UpdateCourierStatusDTO
+    {
+        [JsonProperty("courierId")]
+        public Guid? CourierId { get; set; }
+
+        [JsonProperty("shiftIsOpen")]
+        public bool ShiftIsOpen { get; set; }
+    }
 }

@@ -18,4 +18,14 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector.DTOs
         [JsonProperty(PropertyName = "deliveryStatus")]
         public int DeliveryStatus { get; set; }
     }
+
+    public class UpdateDeliveryStatusDTO
+    {
+        [JsonProperty("deliveryId")]
+        public string DeliveryId { get; set; }
+        [JsonProperty("courierId")]
+        public string CourierId { get; set; }
+        [JsonProperty("deliveryStatus")]
+        public int DeliveryStatus { get; set; }
+    }
 }
