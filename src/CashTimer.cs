@@ -24,20 +24,20 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector
 
             var orderFromCache = cache.GetOrders();
 
-            foreach (var order in orderFromCache)
+            foreach (var item in orderFromCache)
             {
-                var o = PluginContext.Operations.TryGetOrderById(order.DeliveryId);
-                if (o != null)
+                var order = PluginContext.Operations.TryGetOrderById(item.DeliveryId);
+                if (order != null)
                 {
-                    if (o.Status >= OrderStatus.Closed)
+                    if (order.Status >= OrderStatus.Closed)
                     {
-                        cache.Delete(order.DeliveryId);
+                        cache.Delete(item.DeliveryId);
                     }
                     // The order open on the edit or pay screen is skipped so it is not touched
                     // while a user holds it; a closed order just deleted above is still sent once
                     // more.
-                    if (currentOrder == null || currentOrder.Id != o.Id)
-                        ProcessOrder(order.DeliveryId, order.CourierId, order.DeliveryStatus, cache);
+                    if (currentOrder == null || currentOrder.Id != order.Id)
+                        ProcessOrder(item.DeliveryId, item.CourierId, item.DeliveryStatus, cache);
                 }
             }
         }
@@ -46,7 +46,7 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector
         /// Any failure, including a null from the second order lookup, is only logged, so one bad
         /// order does not stop the loop over the rest.
         /// </summary>
-        private void ProcessOrder(Guid orderId, Guid? courierId, EDeliveryStatus deliveryStatus, OrderCache<CachItem> cashItem)
+        private void ProcessOrder(Guid orderId, Guid? courierId, EDeliveryStatus deliveryStatus, OrderCache<CachItem> cache)
         {
             try
             {
@@ -56,7 +56,7 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector
 
                 // Убрать заказ из кэша, если заказ закрыт или удалён
                 if (PluginContext.Operations.TryGetOrderById(orderId).Status >= OrderStatus.Closed)
-                    cashItem.Delete(orderId);
+                    cache.Delete(orderId);
             }
             catch (Exception ex)
             {

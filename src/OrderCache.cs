@@ -39,9 +39,9 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector
             {
                 // Загрузка кэша из файла
                 PluginContext.Log.Info("Загрузка кэша " + typeof(T).Name + " из файла " + _cacheFilePath + "...");
-                Dictionary<Guid, T> d = JsonConvert.DeserializeObject<Dictionary<Guid, T>>(File.ReadAllText(_cacheFilePath));
-                if (d != null)
-                    _cache = new ConcurrentDictionary<Guid, T>(d);
+                Dictionary<Guid, T> dictionary = JsonConvert.DeserializeObject<Dictionary<Guid, T>>(File.ReadAllText(_cacheFilePath));
+                if (dictionary != null)
+                    _cache = new ConcurrentDictionary<Guid, T>(dictionary);
                 else
                     _cache = new ConcurrentDictionary<Guid, T>();
             }
@@ -58,7 +58,7 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector
         /// <summary>
         /// Получение заказа по id
         /// </summary>
-        public T GetOrder(Guid orderId) => _cache.FirstOrDefault(rce => rce.Key == orderId).Value;
+        public T GetOrder(Guid orderId) => _cache.FirstOrDefault(item => item.Key == orderId).Value;
 
         /// <summary>
         /// Метод для проверки существует ли заказ в кэше

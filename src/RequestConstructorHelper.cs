@@ -154,7 +154,7 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector
                     },
                     Id = client.Id.ToString(),
                     Name = client.Name,
-                    Phone = client.Phones?.FirstOrDefault(rce=>rce.IsMain)?.Value
+                    Phone = client.Phones?.FirstOrDefault(phone => phone.IsMain)?.Value
                 });
             }
 

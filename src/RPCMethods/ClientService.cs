@@ -36,7 +36,7 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector.RPCMethods
                         },
                         Id = client.Id.ToString(),
                         Name = client.Name,
-                        Phone = client.Phones?.FirstOrDefault(rce => rce.IsMain)?.Value
+                        Phone = client.Phones?.FirstOrDefault(phone => phone.IsMain)?.Value
                     });
                 }
 

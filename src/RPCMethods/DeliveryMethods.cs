@@ -42,7 +42,7 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector.RPCMethods
                 delivery = PluginContext.Operations.GetDeliveryOrderById(deliveryId);
                 var credentials = PluginContext.Operations.AuthenticateByPin("<AUTH_PIN>");
                 var session = PluginContext.Operations.CreateEditSession();
-                var flag = false;
+                var sessionChanged = false;
 
                 //update cache before operations
                 if (courierId.HasValue)
@@ -84,7 +84,7 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector.RPCMethods
                                 delivery = PluginContext.Operations.GetDeliveryOrderById(deliveryId);
                             }
                             session.ChangeDeliveryConfirmTime(null, delivery);
-                            flag = true;
+                            sessionChanged = true;
                             break;
                         #endregion
                         #region cooking
@@ -246,7 +246,7 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector.RPCMethods
                                     session.SetDeliveryDelivered(delivery);
     
                                     session.ChangeDeliveryActualDeliverTime(DateTime.Now, delivery);
-                                    flag = true;
+                                    sessionChanged = true;
                                     delivery = PluginContext.Operations.GetDeliveryOrderById(deliveryId);
                                 }
                             }
@@ -292,11 +292,11 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector.RPCMethods
                                 delivery,
                                 user
                             );
-                            flag = true;
+                            sessionChanged = true;
                         }
                     }
 
-                    if(flag){
+                    if(sessionChanged){
                         PluginContext.Operations.SubmitChanges(credentials, session);
                         lastStatusDictionary[deliveryId] = deliveryStatus;
                     }
@@ -352,7 +352,7 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector.RPCMethods
                             },
                             Id = client.Id.ToString(),
                             Name = client.Name,
-                            Phone = client.Phones?.FirstOrDefault(rce => rce.IsMain)?.Value,
+                            Phone = client.Phones?.FirstOrDefault(phone => phone.IsMain)?.Value,
                             
                         });
                 }
