@@ -4,7 +4,6 @@ using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.Data.Screens;
 using Resto.Front.Api.Exceptions;
 using LormeDor.Front.Plugins.FoodServiceConnector.DTOs;
-using LormeDor.Front.Plugins.FoodServiceConnector.RPCMethods;
 using LormeDor.Front.Plugins.FoodServiceConnector.Server;
 
 namespace LormeDor.Front.Plugins.FoodServiceConnector
@@ -16,7 +15,6 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector
     public class CashTimer
     {
         private static IOrder currentOrder = null;
-        private DeliveryMethods deliveryMethods;
 
         public void ProcessAllOrders()
         {
@@ -51,8 +49,7 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector
             try
             {
                 // Отправить статус заказа в СДС
-                deliveryMethods = WebSocketClient.deliveryMethods;
-                deliveryMethods.UpdateDeliveryStatus(orderId, courierId, deliveryStatus);
+                WebSocketClient.deliveryMethods.UpdateDeliveryStatus(orderId, courierId, deliveryStatus);
 
                 // Убрать заказ из кэша, если заказ закрыт или удалён
                 if (PluginContext.Operations.TryGetOrderById(orderId).Status >= OrderStatus.Closed)

@@ -83,10 +83,6 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector
                 PrintOrder(deliveryOrder, deliveryFromServer.PrintOption);
                 deliveryOrder = PluginContext.Operations.GetDeliveryOrderById(deliveryOrder.Id);
                 // An update without a status ends after courier, comment and printing.
-                if (deliveryFromServer.DeliveryStatus == null)
-                {
-                    return;
-                }
                 if (deliveryFromServer.DeliveryStatus != null)
                     switch (deliveryFromServer.DeliveryStatus)
                     {

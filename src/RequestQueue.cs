@@ -68,7 +68,6 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector
                             }
                             else
                                 PluginContext.Log.Info("Can't dequeue request item from queue!");
-                            requestModel = null;
                         }
                         catch (Exception ex)
                         {
@@ -91,7 +90,7 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector
                 var res = await RestApiClient.PostRequest(requestModel.RequestUri, requestModel.RequestBody,
                     $"{nameof(TrySendRequest)}");
                 // A null response counts as failure and puts the request back in the queue.
-                return res != null ? true : false;
+                return res != null;
             }
             catch (Exception ex)
             {

@@ -56,9 +56,9 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector
                 // Update polling and plugin information start immediately. A callback can overlap
                 // with its own previous run when an await takes longer than the period.
                 _timerForUpdateDeliveries = new System.Threading.Timer(RequestConstructorHelper.GetDeliveriesForUpdate, null,
-                    TimeSpan.FromMinutes(0), _timeoutForUpdateDeliveries);
+                    TimeSpan.Zero, _timeoutForUpdateDeliveries);
                 _timerForUpdatePluginInformation = new System.Threading.Timer(RequestConstructorHelper.SendPluginInformation, null,
-                    TimeSpan.FromMinutes(0), _timeoutForUpdatePluginInformation);
+                    TimeSpan.Zero, _timeoutForUpdatePluginInformation);
             }
             catch (Exception e)
             {

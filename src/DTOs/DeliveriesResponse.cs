@@ -83,20 +83,18 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector.DTOs
                     SubHandler.LastStatusDictionary.Add(delivery.Id, EDeliveryStatus.Await);
                 }
 
-                var deliveryOrder = delivery;
-
-                if (deliveryOrder.Id == Guid.Empty)
+                if (delivery.Id == Guid.Empty)
                 {
                     PluginContext.Log.Info("Order with null guid was denied");
                     return;
                 }
 
                 var products = new List<DeliveryProduct>();
-                var orderTest = PluginContext.Operations.TryGetOrderById(deliveryOrder.Id);
-                if (orderTest != null)
-                    foreach (var dp in PluginContext.Operations.TryGetOrderById(deliveryOrder.Id).Items.OfType<
+                var order = PluginContext.Operations.TryGetOrderById(delivery.Id);
+                if (order != null)
+                    foreach (var dp in order.Items.OfType<
                                  IOrderProductItem>()
-                                 .ToList().Where(i => !i.Deleted))
+                                 .Where(i => !i.Deleted))
                     {
                         decimal modifiersPrice = 0;
                         List<Modifier> modifiers = new List<Modifier>();
@@ -121,44 +119,44 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector.DTOs
                         });
 
                     }
-                Id = deliveryOrder.Id;
+                Id = delivery.Id;
                 DepartmentId = PluginContext.Operations.GetHostRestaurant().DepartmentId;
                 TerminalGroupId = PluginContext.Operations.GetHostTerminalsGroup().Id;
-                DeliveryId = deliveryOrder.DeliveryId;
-                DeliveryTime = deliveryOrder.ExpectedDeliverTime;
+                DeliveryId = delivery.DeliveryId;
+                DeliveryTime = delivery.ExpectedDeliverTime;
 
-                CookingTime = deliveryOrder.PredictedCookingCompleteTime;
+                CookingTime = delivery.PredictedCookingCompleteTime;
 
                 DeliveryAdress =
 
-                    (deliveryOrder.Address?.Street?.City?.Name ?? "") + "," + (deliveryOrder.Address?.Street?.Name ??
-                                                                                "") + "," + (deliveryOrder.Address
-                        ?.House ?? "") + "," + (deliveryOrder.Address?.Flat ?? "");
+                    (delivery.Address?.Street?.City?.Name ?? "") + "," + (delivery.Address?.Street?.Name ??
+                                                                                "") + "," + (delivery.Address
+                        ?.House ?? "") + "," + (delivery.Address?.Flat ?? "");
 
-                DeliveryComment = deliveryOrder.Comment;
+                DeliveryComment = delivery.Comment;
 
-                DeliveryNumber = deliveryOrder.Number;
+                DeliveryNumber = delivery.Number;
 
                 DeliveryProducts = products;
 
                 DeliveryStatus = status;
 
-                CourierId = deliveryOrder.Courier?.Id;
+                CourierId = delivery.Courier?.Id;
 
-                OrderTypeId = deliveryOrder.OrderType.Id;
+                OrderTypeId = delivery.OrderType.Id;
 
-                DeliveryType = deliveryOrder.OrderType.OrderServiceType ==
+                DeliveryType = delivery.OrderType.OrderServiceType ==
                                OrderServiceTypes.DeliveryByCourier
                     ? 1
                     : 2;
 
                 ClientDelivery = new DeliveryClient
                 {
-                    Id = deliveryOrder.Client?.Id.ToString(),
-                    Name = deliveryOrder.Client?.Name
+                    Id = delivery.Client?.Id.ToString(),
+                    Name = delivery.Client?.Name
                 };
 
-                Client = deliveryOrder.Client != null ? new ClientData(deliveryOrder.Client) : null;
+                Client = delivery.Client != null ? new ClientData(delivery.Client) : null;
 
             }
             catch (Exception e)

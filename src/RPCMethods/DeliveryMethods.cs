@@ -48,7 +48,7 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector.RPCMethods
                 if (courierId.HasValue)
                     cache.AddOrUpdate(
                         delivery.Id,
-                        new LormeDor.Front.Plugins.FoodServiceConnector.DTOs.CachItem
+                        new CachItem
                         {
                             DeliveryId = deliveryId,
                             CourierId = courierId,
@@ -57,7 +57,7 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector.RPCMethods
                 else
                     cache.AddOrUpdate(
                         delivery.Id,
-                        new LormeDor.Front.Plugins.FoodServiceConnector.DTOs.CachItem
+                        new CachItem
                         {
                             DeliveryId = deliveryId,
                             CourierId = null,
@@ -158,15 +158,14 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector.RPCMethods
                                         PluginContext.Operations.SendDelivery(credentials, delivery);
                                     }
                                     else {
-                                        TimeSpan timeSpan = new TimeSpan(0,01,00);
                                         PluginContext.Operations.AddErrorMessage(
                                             $"Заказ - {delivery.Number}. Невозможно отправить заказ: курьер не назначен.", 
-                                            "FoodServiceConnector", timeSpan);
+                                            "FoodServiceConnector", new TimeSpan(0, 1, 0));
     
                                         if (courierId.HasValue)
                                             cache.AddOrUpdate(
                                                 delivery.Id,
-                                                new LormeDor.Front.Plugins.FoodServiceConnector.DTOs.CachItem
+                                                new CachItem
                                                 {
                                                     DeliveryId = deliveryId,
                                                     CourierId = courierId,
@@ -175,7 +174,7 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector.RPCMethods
                                         else
                                             cache.AddOrUpdate(
                                                 delivery.Id,
-                                                new LormeDor.Front.Plugins.FoodServiceConnector.DTOs.CachItem
+                                                new CachItem
                                                 {
                                                     DeliveryId = deliveryId,
                                                     CourierId = null,
@@ -186,15 +185,14 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector.RPCMethods
                                 }
                             }
                             else {
-                                TimeSpan timeSpan = new TimeSpan(0,01,00);
                                 PluginContext.Operations.AddErrorMessage(
                                     $"Заказ - {delivery.Number}. Невозможно отправить неоплаченный заказ.", 
-                                    "FoodServiceConnector", timeSpan);
+                                    "FoodServiceConnector", new TimeSpan(0, 1, 0));
     
                                if (courierId.HasValue)
                                     cache.AddOrUpdate(
                                         delivery.Id,
-                                        new LormeDor.Front.Plugins.FoodServiceConnector.DTOs.CachItem
+                                        new CachItem
                                         {
                                             DeliveryId = deliveryId,
                                             CourierId = courierId,
@@ -203,7 +201,7 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector.RPCMethods
                                else
                                     cache.AddOrUpdate(
                                         delivery.Id,
-                                        new LormeDor.Front.Plugins.FoodServiceConnector.DTOs.CachItem
+                                        new CachItem
                                         {
                                             DeliveryId = deliveryId,
                                             CourierId = null,
@@ -233,10 +231,9 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector.RPCMethods
                                         PluginContext.Operations.SendDelivery(credentials, delivery);
                                     }
                                     else {
-                                        TimeSpan timeSpan = new TimeSpan(0,01,00);
                                         PluginContext.Operations.AddErrorMessage(
                                             $"Заказ - {delivery.Number}. Невозможно отправить заказ: курьер не назначен.",
-                                            "FoodServiceConnector", timeSpan);
+                                            "FoodServiceConnector", new TimeSpan(0, 1, 0));
                                     }
                                     delivery = PluginContext.Operations.GetDeliveryOrderById(deliveryId);
                                 }
@@ -251,15 +248,14 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector.RPCMethods
                                 }
                             }
                             else {
-                               TimeSpan timeSpan = new TimeSpan(0,00,10);
                                PluginContext.Operations.AddErrorMessage(
                                    $"Заказ - {delivery.Number}. Невозможно отправить неоплаченный заказ.", 
-                                   "FoodServiceConnector", timeSpan);
+                                   "FoodServiceConnector", new TimeSpan(0, 0, 10));
 
                                if (courierId.HasValue)
                                     cache.AddOrUpdate(
                                         delivery.Id,
-                                        new LormeDor.Front.Plugins.FoodServiceConnector.DTOs.CachItem
+                                        new CachItem
                                         {
                                             DeliveryId = deliveryId,
                                             CourierId = courierId,
@@ -268,7 +264,7 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector.RPCMethods
                                else
                                     cache.AddOrUpdate(
                                         delivery.Id,
-                                        new LormeDor.Front.Plugins.FoodServiceConnector.DTOs.CachItem
+                                        new CachItem
                                         {
                                             DeliveryId = deliveryId,
                                             CourierId = null,
@@ -310,7 +306,7 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector.RPCMethods
                 if (courierId.HasValue)
                     cache.AddOrUpdate(
                         delivery.Id,
-                        new LormeDor.Front.Plugins.FoodServiceConnector.DTOs.CachItem
+                        new CachItem
                         {
                             DeliveryId = deliveryId,
                             CourierId = courierId,
@@ -319,7 +315,7 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector.RPCMethods
                 else
                     cache.AddOrUpdate(
                         delivery.Id,
-                        new LormeDor.Front.Plugins.FoodServiceConnector.DTOs.CachItem
+                        new CachItem
                         {
                             DeliveryId = deliveryId,
                             CourierId = null,

@@ -20,7 +20,7 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector.RPCMethods
         // Только одна учетная запись, а не массив, на первое время
         private readonly ICredentials _credentials = PluginContext.Operations.AuthenticateByPin(Settings.Default.Pin);
         [JsonRpcMethod("")]
-        public void PrintOrder(Guid id, DTOs.EPrintType printType)
+        public void PrintOrder(Guid id, EPrintType printType)
         {
             try
             {
@@ -31,12 +31,12 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector.RPCMethods
 
                     switch (printType)
                     {
-                        case DTOs.EPrintType.Items:
+                        case EPrintType.Items:
                             {
                                 PluginContext.Operations.PrintOrderItems(_credentials, order, order.Items.OfType<IOrderCookingItem>().ToList());
                                 break;
                             }
-                        case DTOs.EPrintType.Bill:
+                        case EPrintType.Bill:
                             {
                                 PluginContext.Operations.PrintDeliveryBill(_credentials, order);
                                 break;
@@ -55,7 +55,7 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector.RPCMethods
 
 
         [JsonRpcMethod("")]
-        public string UpdateDeliveryStatus(Guid id, Guid? courierId, DTOs.EDeliveryStatus deliveryStatus)
+        public string UpdateDeliveryStatus(Guid id, Guid? courierId, EDeliveryStatus deliveryStatus)
         {
 
             try
@@ -100,7 +100,7 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector.RPCMethods
                             if (order.DeliveryStatus == DeliveryStatus.Delivered || order.DeliveryStatus == DeliveryStatus.Closed)
                                 throw new JsonRpcException(-27000, "Unable to change delivery status.", null);
 
-                            if (order.Items.OfType<IOrderCookingItem>().ToList().Any(i => i.Status < OrderItemStatus.CookingStarted))
+                            if (order.Items.OfType<IOrderCookingItem>().Any(i => i.Status < OrderItemStatus.CookingStarted))
                             {
                                 PluginContext.Operations.PrintOrderItems(_credentials, order,
                                      order.Items.OfType<IOrderCookingItem>().ToList());
@@ -234,12 +234,12 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector.RPCMethods
         }
 
         [JsonRpcMethod("")]
-        public DTOs.DeliveriesResponse GetActiveDeliveries()
+        public DeliveriesResponse GetActiveDeliveries()
         {
             try
             {
                 return
-                    new DTOs.DeliveriesResponse(PluginContext.Operations
+                    new DeliveriesResponse(PluginContext.Operations
                         .GetDeliveryOrders(false)
                         .Where(d => !d.OrderType.Id.Equals(Settings.Default.OrderTypeGuid))
                         .ToList());

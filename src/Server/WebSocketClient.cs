@@ -136,8 +136,7 @@ namespace LormeDor.Front.Plugins.FoodServiceConnector.Server
                 _ws.Connect();
                 _ws.OnMessage += OnMessageHandler;
                 _ws.OnError += OnErrorHandler;
-                TimerCallback tm = new TimerCallback(ConnectionCheck);                
-                _checkConnection = new System.Threading.Timer(tm, null, 5000, _timerCallBackTimeOut);
+                _checkConnection = new System.Threading.Timer(ConnectionCheck, null, 5000, _timerCallBackTimeOut);
                 if(_ws.IsAlive)
                 {
                     PluginContext.Log.Info("Connection successed");
