@@ -34,7 +34,7 @@ namespace FoodServiceConnector.Tests
     }
 
     /// <summary>
-    /// One test a job, each on its own orders of the shared front.
+    /// The plug-in's jobs, each on its own orders of the shared front.
     /// </summary>
     [TestCaseOrderer("FoodServiceConnector.Tests.LastOrderer", "FoodServiceConnector.Tests")]
     public class PluginJobTests : IClassFixture<PluginFixture>
